@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.Input;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using static Plasmodium.Plasmodium;
 #endregion
 
 namespace Plasmodium

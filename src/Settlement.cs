@@ -77,6 +77,10 @@ namespace Plasmodium
         private const double deathRateBase = .002;
         private const double cureMultiplierBase = 1;
 
+        //The win thresholds: total prevalence and number of cases to get below
+        public const double thresholdIR_W = .5;
+        public const int thresholdIP_W = 2000;
+
 
 
 
