@@ -190,10 +190,15 @@ namespace Plasmodium.Tests
                 Click(game, 902, 300);
                 Assert.All(PlayingState.settlements, s => Assert.Equal(2, s.effects.Count));
 
-                for (int frame = 60; frame < 100 * 60 && !(Plasmodium.newState is VictoryState); frame++) game.Update(At(frame / 60.0));
-                Assert.IsType<VictoryState>(Plasmodium.newState);
-                Assert.True(PlayingState.totalInfectionRate < Settlement.thresholdIR_W);
-                Assert.True(PlayingState.totalInfectedPeople < Settlement.thresholdIP_W);
+                bool won = false;
+                for (int frame = 60; frame < 100 * 60 && !won; frame++)
+                {
+                    won = PlayingState.settlements.Sum(s => s.InfectionRate) < Settlement.thresholdIR_W &&
+                        PlayingState.settlements.Sum(s => s.InfectedPopulation) < Settlement.thresholdIP_W;
+                    game.Update(At(frame / 60.0));
+                    Assert.Equal(won, Plasmodium.newState is VictoryState);
+                }
+                Assert.True(won);
 
                 FramesUntil(() => Plasmodium.gameState is VictoryState);
                 ClickThroughToExit();

@@ -34,6 +34,8 @@ namespace Plasmodium.Tests
                 try
                 {
                     Running = new Plasmodium();
+                    // One update a frame: a fixed time step would catch up on time the tests spent between frames.
+                    Running.IsFixedTimeStep = false;
                     for (int i = 0; i < 61; i++)
                     {
                         Running.RunOneFrame();
