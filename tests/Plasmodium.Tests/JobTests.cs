@@ -66,7 +66,7 @@ namespace Plasmodium.Tests
                 Assert.All(clean, s => Assert.True(s.InfectionRate > 0));
                 Assert.True(PlayingState.totalInfectedPeople > 0);
                 Assert.True(PlayingState.totalDead > 0);
-                Assert.True(PlayingState.playerFunds > 300 + frame / 160 * 6 / 2);
+                Assert.True(PlayingState.playerFunds >= 300 + frame / 160 * 6);
                 var particles = Field<List<DiseaseParticle>>(game, "particles");
                 Assert.NotEmpty(particles);
                 Assert.All(particles, p => Assert.True(p.Alpha >= 0));
