@@ -269,7 +269,8 @@ namespace Plasmodium
             if (infectedPopulation <= 0) { infectedPopulation = 0; }
 
             //Death rate grows with number of infected people
-            double newDeathRate = (infectedPopulation * deathRateBase * (1-deathPrevention) * (1-cureRate) * (1-cureMultiplier) * Plasmodium.rando.NextDouble());
+            // Each cure factor stops at 0, so strong cures end deaths instead of reversing them.
+            double newDeathRate = (infectedPopulation * deathRateBase * (1-deathPrevention) * Math.Max(0, 1-cureRate) * Math.Max(0, 1-cureMultiplier) * Plasmodium.rando.NextDouble());
             int newDeaths = (int)newDeathRate;
             // The global death tally is updated alongside the local one, including the random
             // extra death.
@@ -352,9 +353,7 @@ namespace Plasmodium
         public double maxInfectionRate {
 
             get { return maxInfectionRateBase * (1-maxInfectionRateModifier); }
-            // This setter gives value / base - 1, which differs from the getter's inverse 1 -
-            // value / base.
-            set { maxInfectionRateModifier = (value / maxInfectionRateBase) - 1; }
+            set { maxInfectionRateModifier = 1 - (value / maxInfectionRateBase); }
 
         }
 

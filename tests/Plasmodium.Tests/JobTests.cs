@@ -117,6 +117,18 @@ namespace Plasmodium.Tests
                 Assert.Equal(10, PlayingState.playerFunds);
                 Assert.Equal(0.5f, PlayingState.overlayRedAlpha);
                 Assert.All(inRadius, s => Assert.Equal(130, s.effects[0].KillTime));
+
+                // Education cures: while it acts, nobody in its radius comes back to life.
+                PlayingState.playerFunds = 1000;
+                Click(game, 200, 660);
+                Click(game, 190, 310);
+                var city = PlayingState.settlements[0];
+                city.PercentInfected = 0.8;
+                Click(game, 1050, 225, 30);
+                int dead = city.DeceasedPopulation;
+                for (int frame = 0; frame < 300; frame++) game.Update(At(30 + frame / 60.0));
+                Assert.Equal("Education / Training", Assert.Single(city.effects).ID);
+                Assert.True(city.DeceasedPopulation >= dead);
             });
         }
 
