@@ -437,6 +437,7 @@ namespace Plasmodium
                         // built in buttonAction.
                         if (selectedEffect.ID == "Antimalarial Drugs")
                         {
+                            const string criticalResistance = "Malaria drug resistance may be reaching critically high levels  ***  ";
                             globalDrugResistanceFactor -= 0.02;
                             if (globalDrugResistanceFactor < 0)
                             {
@@ -449,9 +450,10 @@ namespace Plasmodium
                                 else
                                     newsTicker.newTexts.Enqueue("Shipment of antimalarial drugs dispensed to malaria-infected regions  ***  ");
                             }
-                            else if (globalDrugResistanceFactor < 0.5)
+                            // The critical warning may join a queue that is not empty, but only once.
+                            else if (globalDrugResistanceFactor < 0.5 && !newsTicker.newTexts.Contains(criticalResistance))
                             {
-                                newsTicker.newTexts.Enqueue("Malaria drug resistance may be reaching critically high levels  ***  ");
+                                newsTicker.newTexts.Enqueue(criticalResistance);
                             }
                         }
                     }
