@@ -60,7 +60,7 @@ namespace Plasmodium
         private double infectionRadius = 120;
 
         //The maximum and start infection rate, should be below 100%
-        private double maxInfectionRateBase = 0.13999999999999999;
+        private double maxInfectionRateBase = 0.14;
 
         //What can be used for speed up or down of malaria
         //Usually set with maxInfectionRate, which gives maxInfectionRateModifier
@@ -73,7 +73,7 @@ namespace Plasmodium
         //the constants that will affect how fast things go
         private const double infectionResistanceBase = .01;
         private const double speed = .2;
-        private const double cureRateBase = 0.014000000000000002;
+        private const double cureRateBase = 0.014;
         private const double deathRateBase = .002;
         private const double cureMultiplierBase = 1;
 
@@ -142,9 +142,9 @@ namespace Plasmodium
             
             //Clamp the combined values
             if (maxInfectionRateModifier > 1) { maxInfectionRateModifier = 1; }
-            // Caps the product near 1 / cureRateBase (71.43); the cap drops cureMultiplier to 1 /
-            // (0.014 * cureRate), e.g. cureRate 2 gives about 35.7.
-            if (cureRate * cureMultiplier > 71.42857142857142) { cureMultiplier = 1 / (cureRateBase * cureRate); }
+            // Caps the product at 1 / cureRateBase (about 71.43); the cap drops cureMultiplier to
+            // 1 / (cureRateBase * cureRate), e.g. cureRate 2 gives about 35.7.
+            if (cureRate * cureMultiplier > 1 / cureRateBase) { cureMultiplier = 1 / (cureRateBase * cureRate); }
             if (infectionResistance > 1) { infectionResistance = 1; }
             if (deathPrevention > 1) { deathPrevention = 1; }
 
@@ -252,7 +252,7 @@ namespace Plasmodium
             //Calculate coalesced rates, using temporary variables
             double newCureRate = (infectedPopulation * cureRateBase * (1 + (cureRate * (1 + cureMultiplier))) * (Plasmodium.rando.NextDouble() + Plasmodium.rando.NextDouble()) / 2);
             // Averaging two uniform draws gives a triangular factor from 0 to 1 centred on 0.5.
-            double newInfectionRate = (((alivePopulation - infectedPopulation)) * infectionRate * (1 - infectionResistance) * (Plasmodium.rando.NextDouble() + Plasmodium.rando.NextDouble()) / 2);
+            double newInfectionRate = ((alivePopulation - infectedPopulation) * infectionRate * (1 - infectionResistance) * (Plasmodium.rando.NextDouble() + Plasmodium.rando.NextDouble()) / 2);
 
             //Change it to whole numbers
             int newCured = (int)newCureRate;
@@ -325,7 +325,7 @@ namespace Plasmodium
         public int Population { get { return alivePopulation; } }
         public int DeceasedPopulation { get { return deceasedPopulation; } }
         public int InfectedPopulation { get { return infectedPopulation; } }
-        public double MalariaResistance { get { return drugResistance; } }
+        public double DrugResistance { get { return drugResistance; } }
         public double InfectionRadius { get { return infectionRadius; } }
         public double InfectionRate { get { return infectionRate; } }
 
@@ -338,7 +338,7 @@ namespace Plasmodium
 
                 // Avoids division by zero once everyone has died.
                 if (alivePopulation < 1) { return 0; }
-                return (double)((double)infectedPopulation / (double)alivePopulation);
+                return (double)infectedPopulation / alivePopulation;
 
             }
 
