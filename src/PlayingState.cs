@@ -320,13 +320,13 @@ namespace Plasmodium
             if (!stateChanging)
             {
                 // To win, total prevalence must be under thresholdIR_W and there must be fewer
-                // than 2000 cases. Draw labels the case limit with thresholdIP_W, not 2000.
-                if (totalInfectionRate < Settlement.thresholdIR_W && totalInfectedPeople < 2000)
+                // cases than thresholdIP_W.
+                if (totalInfectionRate < Settlement.thresholdIR_W && totalInfectedPeople < Settlement.thresholdIP_W)
                 {
                     changeState(new VictoryState(), Color.White, 60, 20, 30);
                 }
 
-                if (keyEscapePressed || keyEscapePressed)
+                if (keyEscapePressed)
                 {
                     changeState(new DefeatState(), Color.White, 60, 20, 30);
                 }
@@ -699,15 +699,15 @@ namespace Plasmodium
                     playerFunds -= 50;
                     // The payout is a whole number from 0 to 199 * fundraisingFactor. At the full
                     // factor of 1, it averages about 100 against a cost of 50.
-                    int moniess = (int)(rando.NextDouble() * 200 * fundraisingFactor);
-                    playerFunds += moniess;
+                    int fundsRaised = (int)(rando.NextDouble() * 200 * fundraisingFactor);
+                    playerFunds += fundsRaised;
                     // Each attempt lowers the factor by 0.1. The factor can go below 0 here until
                     // Update clamps it on the next frame.
                     fundraisingFactor -= 0.1;
 
                     if (newsTicker.newTexts.Count <= 0)
                     {
-                        if (moniess > 50)
+                        if (fundsRaised > 50)
                         {
                             newsTicker.newTexts.Enqueue("Government successfully appeals for funds from overseas  ***  ");
                         }
