@@ -86,11 +86,11 @@ namespace Plasmodium
     public class RectangleButton : Button
     {
         public RectangleButton() : base() { }
-        public RectangleButton(int ids, Vector2 center, float x, float y, Texture2D normal, Texture2D mouseover, Texture2D pressed, Texture2D toggled)
+        public RectangleButton(int id, Vector2 center, float width, float height, Texture2D normal, Texture2D mouseover, Texture2D pressed, Texture2D toggled)
         {
-            this.id = ids;
+            this.id = id;
             this.position = center;
-            this.size = new Vector2(x, y);
+            this.size = new Vector2(width, height);
             normalTexture = normal;
             mouseoverTexture = mouseover;
             pressedTexture = pressed;
@@ -109,12 +109,12 @@ namespace Plasmodium
     public class MenuButton : RectangleButton
     {
         String title, header, body;
-        public MenuButton(String titlet, int ids, Vector2 center, float x, float y, Texture2D normal, Texture2D mouseover, Texture2D pressed, Texture2D toggled, String bodyb, String headerh)
-            : base(ids, center, x, y, normal, mouseover, pressed, toggled)
+        public MenuButton(String title, int id, Vector2 center, float width, float height, Texture2D normal, Texture2D mouseover, Texture2D pressed, Texture2D toggled, String body, String header)
+            : base(id, center, width, height, normal, mouseover, pressed, toggled)
         {
-            title = titlet;
-            body = bodyb;
-            header = headerh;
+            this.title = title;
+            this.body = body;
+            this.header = header;
         }
         public string Header
         {
@@ -136,7 +136,7 @@ namespace Plasmodium
         /// The title is passed as body and header too, so a pop-up starts with all three texts
         /// equal.
         /// </summary>
-        public PopUp(String titlet, int ids, Vector2 center, float x, float y, Texture2D normal, Texture2D mouseover, Texture2D pressed, Texture2D toggled) : base(titlet, ids, center, x, y, normal, mouseover, pressed, toggled, titlet, titlet) { }
+        public PopUp(String title, int id, Vector2 center, float width, float height, Texture2D normal, Texture2D mouseover, Texture2D pressed, Texture2D toggled) : base(title, id, center, width, height, normal, mouseover, pressed, toggled, title, title) { }
         public override Vector2 Origin
         {
             // Origin sits four fifths down, e.g. height 100 gives y 80, while the hit box stays

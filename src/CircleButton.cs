@@ -8,10 +8,10 @@ namespace Plasmodium
     /// </summary>
     public class CircleButton : Button {
 
-        public CircleButton(int idIs, Vector2 positionCenter, float radius, Texture2D normal, Texture2D mouseover, Texture2D pressed, Texture2D toggled)
+        public CircleButton(int id, Vector2 positionCenter, float radius, Texture2D normal, Texture2D mouseover, Texture2D pressed, Texture2D toggled)
         {
 
-            id = idIs;
+            this.id = id;
             position = positionCenter;
             // Size holds the diameter; MousedOver halves it back to the radius.
             size = new Vector2(radius * 2, radius * 2);

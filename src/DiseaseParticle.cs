@@ -23,10 +23,10 @@ namespace Plasmodium
 
 
         //Sets the position and the base scale
-        public DiseaseParticle(Vector2 pos, float bScale) {
+        public DiseaseParticle(Vector2 pos, float baseScale) {
             
             position = pos;
-            baseScale = bScale;
+            this.baseScale = baseScale;
 
         }
 

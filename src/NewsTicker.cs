@@ -24,10 +24,10 @@ namespace Plasmodium
         long displayStringLength;
         long counter = 600;
     
-        public NewsTicker(Texture2D displ)
+        public NewsTicker(Texture2D display)
         {
             
-            this.display = displ;
+            this.display = display;
             classicTexts.Enqueue("Citizens demand more active response to recent malaria epidemic  ***  ");
             classicTexts.Enqueue("Malaria continues to ravage countryside - officials promise aid  ***  ");
             classicTexts.Enqueue("Death toll due to malaria continues to rise despite recent efforts  ***  ");
