@@ -15,7 +15,7 @@ namespace Plasmodium.Tests
         static readonly Vector2 mapOffset = new Vector2(450, -50);
 
         [Fact]
-        public void J1_start_opens_1280x720_loads_all_30_assets_and_fades_the_title_in_from_white()
+        public void Start_opens_1280x720_loads_all_30_assets_and_fades_the_title_in_from_white()
         {
             On(() =>
             {
@@ -34,7 +34,7 @@ namespace Plasmodium.Tests
         }
 
         [Fact]
-        public void J2_a_click_on_the_title_fades_through_white_to_a_new_game()
+        public void A_click_on_the_title_fades_through_white_to_a_new_game()
         {
             On(() =>
             {
@@ -53,7 +53,7 @@ namespace Plasmodium.Tests
         }
 
         [Fact]
-        public void J3_the_epidemic_spreads_kills_pays_and_makes_news_on_its_own()
+        public void The_epidemic_spreads_kills_pays_and_makes_news_on_its_own()
         {
             On(() =>
             {
@@ -74,7 +74,7 @@ namespace Plasmodium.Tests
         }
 
         [Fact]
-        public void J4_a_tab_switches_the_menu_stays_toggled_alone_and_clears_the_tool()
+        public void A_tab_switches_the_menu_stays_toggled_alone_and_clears_the_tool()
         {
             On(() =>
             {
@@ -95,7 +95,7 @@ namespace Plasmodium.Tests
         }
 
         [Fact]
-        public void J5_a_countermeasure_is_charged_once_and_reaches_exactly_the_settlements_in_the_radius()
+        public void A_countermeasure_is_charged_once_and_reaches_exactly_the_settlements_in_the_radius()
         {
             On(() =>
             {
@@ -133,7 +133,7 @@ namespace Plasmodium.Tests
         }
 
         [Fact]
-        public void J6_research_buys_range_drugs_and_funds()
+        public void Research_buys_range_drugs_and_funds()
         {
             On(() =>
             {
@@ -163,7 +163,7 @@ namespace Plasmodium.Tests
         }
 
         [Fact]
-        public void J7_the_ticker_scrolls_breaking_news_before_the_stock_headlines()
+        public void The_ticker_scrolls_breaking_news_before_the_stock_headlines()
         {
             On(() =>
             {
@@ -188,7 +188,7 @@ namespace Plasmodium.Tests
         }
 
         [Fact]
-        public void J8_bringing_the_infection_down_wins_and_a_click_on_victory_exits()
+        public void Bringing_the_infection_down_wins_and_a_click_on_victory_exits()
         {
             On(() =>
             {
@@ -218,7 +218,7 @@ namespace Plasmodium.Tests
         }
 
         [Fact]
-        public void J9_escape_loses_and_a_click_on_defeat_exits()
+        public void Escape_loses_and_a_click_on_defeat_exits()
         {
             On(() =>
             {
