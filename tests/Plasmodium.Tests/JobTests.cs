@@ -9,7 +9,7 @@ using static Plasmodium.Tests.TheGame;
 
 namespace Plasmodium.Tests
 {
-    /// <summary>One test for each job of shared/JOBS.md, through the running game.</summary>
+    /// <summary>One test for each job of the game, through the running game.</summary>
     public class JobTests
     {
         static readonly Vector2 mapOffset = new Vector2(450, -50);
